@@ -1,0 +1,23 @@
+// Stand-in for Borland's MIDAS type library (midas.dll): only the IAppServer interface that
+// AppServerComAdapter implements, with the members in the adapter's own signatures.
+using System;
+
+namespace Midas
+{
+    public interface IAppServer
+    {
+        object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData);
+
+        object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData);
+
+        object AS_DataRequest(String ProviderName, object Data);
+
+        object AS_GetProviderNames();
+
+        object AS_GetParams(string ProviderName, ref object OwnerData);
+
+        object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData);
+
+        void AS_Execute(string ProviderName, String CommandText, ref object Params, ref object OwnerData);
+    }
+}
