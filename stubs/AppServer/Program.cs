@@ -189,12 +189,13 @@ namespace AppServer
         }
     }
 
-    // Mono ignores [ServiceKnownType]: each operation gets a formatter whose serializers know object[].
-    class KnownArrays : IContractBehavior, IDispatchMessageFormatter
+    // Mono ignores [ServiceKnownType], and its faults never reach the .NET client: each operation gets a
+    // formatter whose serializers know object[], and each error a sender fault that answers its request.
+    class MonoDispatch : IContractBehavior, IDispatchMessageFormatter, IErrorHandler
     {
         readonly OperationDescription operation;
 
-        public KnownArrays(OperationDescription operation = null)
+        public MonoDispatch(OperationDescription operation = null)
         {
             this.operation = operation;
         }
@@ -206,7 +207,20 @@ namespace AppServer
         public void ApplyDispatchBehavior(ContractDescription contract, ServiceEndpoint endpoint, DispatchRuntime runtime)
         {
             foreach (var operation in contract.Operations)
-                runtime.Operations[operation.Name].Formatter = new KnownArrays(operation);
+                runtime.Operations[operation.Name].Formatter = new MonoDispatch(operation);
+            runtime.ChannelDispatcher.ErrorHandlers.Add(this);
+        }
+
+        public bool HandleError(Exception error)
+        {
+            return false;
+        }
+
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            fault = Message.CreateMessage(version, FaultCode.CreateSenderFaultCode(null), error.Message, (string)null);
+            if (OperationContext.Current != null)
+                fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
 
         static DataContractSerializer Serializer(MessagePartDescription part)
@@ -261,7 +275,7 @@ namespace AppServer
             using (var host = new ServiceHost(typeof(AppServerStandIn)))
             {
                 var endpoint = host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), address);
-                endpoint.Contract.Behaviors.Add(new KnownArrays());
+                endpoint.Contract.Behaviors.Add(new MonoDispatch());
                 host.Open();
                 Console.WriteLine("Listening on " + address);
                 Console.In.ReadToEnd();

@@ -21,6 +21,7 @@ namespace ComServiceBridge.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [OperationContract(Action = "http://appserver.example/IKBpMovfvWCF/AS_GetProviderNames", ReplyAction = "http://appserver.example/IKBpMovfvWCF/AS_GetProviderNamesResponse")]
+        [ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
 
         [OperationContract(Action = "http://appserver.example/IKBpMovfvWCF/AS_GetParams", ReplyAction = "http://appserver.example/IKBpMovfvWCF/AS_GetParamsResponse")]
