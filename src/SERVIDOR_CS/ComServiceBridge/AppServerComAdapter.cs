@@ -24,11 +24,11 @@ namespace ComServiceBridge
 
         private object g_data_in, g_data_out;
         private string g_Txterror;
-        private string g_valueA, g_valueB;
+        private string g_host, g_port;
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             if (ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
             {
@@ -537,13 +537,13 @@ namespace ComServiceBridge
                 throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             //WCF
-            this.com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
