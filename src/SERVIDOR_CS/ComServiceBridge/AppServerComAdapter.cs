@@ -349,9 +349,9 @@ namespace ComServiceBridge
             {
                 throw new COMException(e.GetType().FullName + Message);
             }
-            catch (TimeoutException tiemout)
+            catch (TimeoutException timeout)
             {
-                throw new COMException(tiemout.GetType().FullName + Message);
+                throw new COMException(timeout.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -373,9 +373,9 @@ namespace ComServiceBridge
             {
                 throw new COMException(e.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException tiemout)
+            catch (TimeoutException timeout)
             {
-                throw new COMException(tiemout.GetType().FullName + "  " + Message);
+                throw new COMException(timeout.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -397,9 +397,9 @@ namespace ComServiceBridge
             {
                 throw new COMException(e.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException tiemout)
+            catch (TimeoutException timeout)
             {
-                throw new COMException(tiemout.GetType().FullName + "  " + Message);
+                throw new COMException(timeout.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -428,9 +428,9 @@ namespace ComServiceBridge
             {
                 throw new COMException(e.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException tiemout)
+            catch (TimeoutException timeout)
             {
-                throw new COMException(tiemout.GetType().FullName + "  " + Message);
+                throw new COMException(timeout.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -456,9 +456,9 @@ namespace ComServiceBridge
             {
                 throw new COMException(e.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException tiemout)
+            catch (TimeoutException timeout)
             {
-                throw new COMException(tiemout.GetType().FullName + "  " + Message);
+                throw new COMException(timeout.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -482,9 +482,9 @@ namespace ComServiceBridge
             {
                 throw new COMException(e.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException tiemout)
+            catch (TimeoutException timeout)
             {
-                throw new COMException(tiemout.GetType().FullName + "  " + Message);
+                throw new COMException(timeout.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
