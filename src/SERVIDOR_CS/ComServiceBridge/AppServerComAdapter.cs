@@ -91,18 +91,18 @@ namespace ComServiceBridge
 
 
             //WCF
-            object[] Pamrams;
+            object[] ParamsArray;
             if (!(Params is DBNull) && Params is object[])
-                Pamrams = (object[])Params;
+                ParamsArray = (object[])Params;
             else
             {
-                Pamrams = new object[1];
-                Pamrams[0] = Params;
+                ParamsArray = new object[1];
+                ParamsArray[0] = Params;
             }
 
             try
             {
-                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Pamrams, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsArray, ref OwnerData);
 
                 Params = "";
 
@@ -116,7 +116,7 @@ namespace ComServiceBridge
             {
                 this.InicializaServer();
 
-                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Pamrams, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsArray, ref OwnerData);
 
                 Params = "";
 
@@ -126,7 +126,7 @@ namespace ComServiceBridge
             {
                 this.InicializaServer();
 
-                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Pamrams, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsArray, ref OwnerData);
 
                 Params = "";
 
@@ -141,19 +141,19 @@ namespace ComServiceBridge
         public object AS_DataRequest(String ProviderName, object Data)
         {
             //WCF
-            object[] Pamrams;
+            object[] DataArray;
 
             if (!(Data is DBNull))
-                Pamrams = (object[])Data;
+                DataArray = (object[])Data;
             else
             {
-                Pamrams = new object[1];
-                Pamrams[0] = "";
+                DataArray = new object[1];
+                DataArray[0] = "";
             }
 
             try
             {
-                return com.AS_DataRequest(ProviderName, Pamrams);
+                return com.AS_DataRequest(ProviderName, DataArray);
             }
             catch (FaultException e)
             {
@@ -163,7 +163,7 @@ namespace ComServiceBridge
             {
                 this.InicializaServer();
 
-                return com.AS_DataRequest(ProviderName, Pamrams);
+                return com.AS_DataRequest(ProviderName, DataArray);
             }
             catch (TimeoutException timeout)
             {
